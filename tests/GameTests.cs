@@ -24,7 +24,10 @@ public class GameTests
 
     private static void Run(params string[] commands) => Array.ForEach(commands, Program.Run);
 
-    private static string[] Played(string prefix) => Engine.Log.Where(l => l.StartsWith("play " + prefix)).ToArray();
+    // The second word of each line that the stand-in printed: a clip's name or a scene's.
+    private static string[] Names(IEnumerable<string> lines) => lines.Select(l => l.Split(' ')[1]).ToArray();
+
+    private static string[] Played(string prefix) => Names(Engine.Log.Where(l => l.StartsWith("play " + prefix)));
 
     private static int FiresLit() => Program.Levels.fires.Count(f => f.activeSelf);
 
@@ -151,7 +154,7 @@ public class GameTests
     public void Hints_JudgeSpeedBeforeLength()
     {
         Start("click", "rub 0.5 5 5", "rub 0.5 2 5", "rub 3 2 5", "wait 1");
-        Assert.Equal(new[] { "play tooFast", "play tooNarrow", "play tooWide" }, Played("too"));
+        Assert.Equal(new[] { "tooFast", "tooNarrow", "tooWide" }, Played("too"));
     }
 
     [Fact]
@@ -240,7 +243,6 @@ public class GameTests
         }
 
         Assert.Equal(3, eyes.Zip(eyes.Skip(1)).Count(p => p.First && !p.Second));
-        Assert.Equal(new[] { "play speech1", "play speech2", "play speech3", "play eye", "play eye", "play eye", "scene MenuScene" },
-            Engine.Log.Skip(loaded + 1));
+        Assert.Equal(new[] { "speech1", "speech2", "speech3", "eye", "eye", "eye", "MenuScene" }, Names(Engine.Log.Skip(loaded + 1)));
     }
 }

@@ -20,7 +20,7 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// There are no speakers: Play writes one line naming the clip.
+    /// There are no speakers: Play writes one line naming the clip and its volume.
     /// </summary>
     public class AudioSource : Component
     {
@@ -37,7 +37,7 @@ namespace UnityEngine
         public void Play()
         {
             end = Time.time + clip.length;
-            Engine.Print("play " + clip.name);
+            Engine.Print(FormattableString.Invariant($"play {clip.name} at volume {volume}"));
         }
 
         public void Stop() => end = 0f;
