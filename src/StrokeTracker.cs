@@ -122,6 +122,8 @@ public class StrokeTracker : MonoBehaviour
             tracking = false;
             direction = 0;
             InstantSpeed = 0f;
+            sweatEmission.rateOverTime = 0f;
+            handsAnimator.SetDelay(float.PositiveInfinity);
             return;
         }
 
@@ -172,6 +174,7 @@ public class StrokeTracker : MonoBehaviour
         {
             extremeX = x;
             extremeTime = Time.time;
+            opposeTravel = 0f;
         }
         else if (dx != 0f)
         {

@@ -106,6 +106,7 @@ public class GameTests
         Assert.True(Program.Fire.emitted > 0);
         Assert.NotEmpty(Played("rub"));
         Run("wait 2");
+        Assert.Equal(0f, Program.Sweat.emission.rateOverTime.constant);
         Assert.Equal(0f, tracker.AverageSpeed);
         Assert.Equal(0f, tracker.AverageStrokeLength);
     }
@@ -175,12 +176,18 @@ public class GameTests
     [Fact]
     public void Hands_LoopTheirFrames_WithAShorterDelayWhenRubbedFaster()
     {
-        Start("click", "rub 1.5 2 5");
+        Start("click");
         var animator = Engine.Find<SimpleAnimator>().Single();
         var shown = new List<string>();
-        for (int i = 0; i < 12; i++)
+        for (int i = 0; i < 360; i++)
         {
-            Run("wait 0.5");
+            // Held, back and forth over 1.5 units at 3 units a second.
+            Move(true, 1.5f - Math.Abs(i % 30 / 10f - 1.5f));
+            if (i % 15 < 14)
+            {
+                continue;
+            }
+
             var frame = animator.frames.Single(f => f.sprite == Program.Hands.sprite);
             Assert.Equal(frame.position.y, Program.Hands.transform.position.y);
             shown.Add(frame.name);
@@ -190,6 +197,12 @@ public class GameTests
         float slow = FrameDelay(animator);
         Run("rub 3 5 5");
         Assert.True(FrameDelay(animator) < slow);
+
+        // Letting go stops them.
+        Run("wait 0");
+        var held = Program.Hands.sprite;
+        Run("wait 5");
+        Assert.Same(held, Program.Hands.sprite);
     }
 
     [Fact]
@@ -197,7 +210,7 @@ public class GameTests
     {
         Start("click", "rub 10 1 3");
         var sprite = Program.Hands.sprite;
-        Run("wait 5");
+        Run("rub 10 1 3");
         Assert.Same(sprite, Program.Hands.sprite);
     }
 
