@@ -13,10 +13,10 @@ public class Final : MonoBehaviour
 
     void Start()
     {
-        StartCoroutine(PlayourTheScene());
+        StartCoroutine(PlayOutTheScene());
     }
 
-    private IEnumerator PlayourTheScene()
+    private IEnumerator PlayOutTheScene()
     {
         // Clears anything still playing from the game scene, since AudioController survives the
         // load.
