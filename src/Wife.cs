@@ -12,7 +12,7 @@ public class Wife : MonoBehaviour
     public AudioClip[] SFXSNags;
     public float minTimeBetweenNags;
     public float maxTimeBetweenNags;
-    private float lastNagTime;
+    private float nextNagTime;
     private bool playing;
     private Vector2 startPos;
 
@@ -25,14 +25,14 @@ public class Wife : MonoBehaviour
 
         // Acts as an absolute time: the first nag comes after min plus a random value in [min,
         // max].
-        lastNagTime = minTimeBetweenNags + Random.Range(minTimeBetweenNags, maxTimeBetweenNags);
+        nextNagTime = minTimeBetweenNags + Random.Range(minTimeBetweenNags, maxTimeBetweenNags);
     }
 
     // Update is called once per frame
     void Update()
     {
         // playing blocks overlapping runs; it is cleared only after the post-nag wait.
-        if (playing == false && Time.time > lastNagTime)
+        if (playing == false && Time.time > nextNagTime)
         {
             playing = true;
             StartCoroutine(playIt());
@@ -75,7 +75,7 @@ public class Wife : MonoBehaviour
 
         playing = false;
         // Set after the random wait already ran, so the next nag starts on the following frame.
-        lastNagTime = Time.time;
+        nextNagTime = Time.time;
     }
 
 
