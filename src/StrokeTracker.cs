@@ -251,7 +251,7 @@ public class StrokeTracker : MonoBehaviour
         }
 
         // Quadratic in speed, capped at 100/s; speed 27 reaches the cap.
-        sweatEmission.rateOverTime = System.MathF.Min(AverageSpeed * AverageSpeed * 0.135f, 100f);
+        sweatEmission.rateOverTime = MathF.Min(AverageSpeed * AverageSpeed * 0.135f, 100f);
     }
 
 }
