@@ -45,11 +45,11 @@ public class AudioController : MonoBehaviour
                     SFXSources[i].loop = false;
                     SFXSources[i].spatialBlend = 0;
                 }
-                // Later duplicates are destroyed so only the first instance's pool exists.
                 testSfx = Resources.Load<AudioClip>("Sfx/testSfx");
             }
             else
             {
+                // Later duplicates are destroyed so only the first instance's pool exists.
                 Destroy(gameObject);
             }
     }
