@@ -30,8 +30,8 @@ public class SimpleAnimator : MonoBehaviour
     }
 
     /// <summary>
-    /// Set each 10 frames by StrokeTracker while the button is held, and to infinity (stopped) when it
-    /// is let go; faster rubbing gives a shorter delay.
+    /// Set each 10 frames by StrokeTracker while the button is held, and to infinity (stopped)
+    /// when it is let go; faster rubbing gives a shorter delay.
     /// </summary>
     public void SetDelay(float delay)
     {
